@@ -195,8 +195,6 @@ namespace ChainVisualization
 					}
 				}
 			}
-
-			graphics.Dispose();
 		}
 	}
 
@@ -783,14 +781,19 @@ namespace ChainVisualization
 				}
 				catch (Exception) { }
 			}
-			if (process.TotalProcessorTime.TotalMilliseconds >= timeLimit.TotalMilliseconds)
-				return "Error: program of " + playerName + " used more than the allowed limit for his solution.";
-			if (process.ExitCode != 0)
-				return "Error: program of " + playerName + " returns non-zero exit code (" + process.ExitCode + ").";
+			try
+			{
+				if (process.TotalProcessorTime.TotalMilliseconds >= timeLimit.TotalMilliseconds)
+					return "Error: program of " + playerName + " used more than the allowed limit for his solution.";
+				if (process.ExitCode != 0)
+					return "Error: program of " + playerName + " returns non-zero exit code (" + process.ExitCode + ").";
 
-			this.timeLimit = timeLimit.Subtract(process.TotalProcessorTime);
-
-			process.Close();
+				this.timeLimit = timeLimit.Subtract(process.TotalProcessorTime);
+			}
+			finally
+			{
+				process.Close();
+			}
 
 			return "";
 		}
