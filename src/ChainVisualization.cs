@@ -1,16 +1,10 @@
 using System;
-using System.Net.Sockets;
-using System.Net.Security;
 using System.IO;
-using System.Security.Cryptography;
 using System.Diagnostics;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Drawing;
 using System.Drawing.Drawing2D;
-using System.Drawing.Imaging;
-using System.ComponentModel;
-using ChainVisualization.Properties;
 
 
 namespace ChainVisualization
