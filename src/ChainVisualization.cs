@@ -13,8 +13,8 @@ namespace ChainVisualization
 	{
 		private System.ComponentModel.IContainer components;
 
-		private System.TimeSpan firstPlayerTimeLimit;
-		private System.TimeSpan secondPlayerTimeLimit;
+		private TimeSpan firstPlayerTimeLimit;
+		private TimeSpan secondPlayerTimeLimit;
 
 		private GameBoard board;
 		private List<GameBoardPoint> winningPath;
@@ -77,10 +77,10 @@ namespace ChainVisualization
 
 			PointF[] firstLeft = new PointF[]
 			{
-				new PointF((float)60 + 0.5f, 66),
-				new PointF((float)60 + 4.5f, 66),
-				new PointF((float)60 + 4.5f, (board.boardSize - 1) * 25 + 50 - 12.5f - 1.5f - 5),
-				new PointF((float)60 + 0.5f, (board.boardSize - 1) * 25 + 50 - 12.5f - 1.5f - 5),
+				new PointF(60 + 0.5f, 66),
+				new PointF(60 + 4.5f, 66),
+				new PointF(60 + 4.5f, (board.boardSize - 1) * 25 + 50 - 12.5f - 1.5f - 5),
+				new PointF(60 + 0.5f, (board.boardSize - 1) * 25 + 50 - 12.5f - 1.5f - 5),
 			};
 
 			PointF[] firstRight = new PointF[]
@@ -93,10 +93,10 @@ namespace ChainVisualization
 
 			PointF[] secondLeft = new PointF[]
 			{
-				new PointF(66, (float)60 + 0.5f),
-				new PointF(66, (float)60 + 4.5f),
-				new PointF((board.boardSize - 1) * 25 + 50 - 12.5f - 1.5f - 5, (float)60 + 4.5f),
-				new PointF((board.boardSize - 1) * 25 + 50 - 12.5f - 1.5f - 5, (float)60 + 0.5f),
+				new PointF(66, 60 + 0.5f),
+				new PointF(66, 60 + 4.5f),
+				new PointF((board.boardSize - 1) * 25 + 50 - 12.5f - 1.5f - 5, 60 + 4.5f),
+				new PointF((board.boardSize - 1) * 25 + 50 - 12.5f - 1.5f - 5, 60 + 0.5f),
 			};
 
 			PointF[] secondRight = new PointF[]
@@ -144,12 +144,12 @@ namespace ChainVisualization
 					}
 					if (col < 0)
 					{
-						graphics.DrawString((((char)(row + 65))).ToString(), new Font("Ariel", 10), new SolidBrush(Color.Black), new PointF(row * 25 + 50 - 6, col * 25 + 50));
+						graphics.DrawString(((char)(row + 65)).ToString(), new Font("Ariel", 10), new SolidBrush(Color.Black), new PointF(row * 25 + 50 - 6, col * 25 + 50));
 						continue;
 					}
 					if (col >= board.boardSize)
 					{
-						graphics.DrawString((((char)(row + 65))).ToString(), new Font("Ariel", 10), new SolidBrush(Color.Black), new PointF(row * 25 + 50 - 6, col * 25 + 50));
+						graphics.DrawString(((char)(row + 65)).ToString(), new Font("Ariel", 10), new SolidBrush(Color.Black), new PointF(row * 25 + 50 - 6, col * 25 + 50));
 						continue;
 					}
 
@@ -223,7 +223,7 @@ namespace ChainVisualization
 				return;
 			}
 			this.row = row - 1;
-			this.col = (int)col - 65;
+			this.col = col - 65;
 		}
 
 		public override string ToString()
@@ -439,7 +439,7 @@ namespace ChainVisualization
 		{
 			for (int row = 0; row < boardSize; row++)
 				for (int col = 0; col < boardSize; col++)
-					if ((int)boardState[row, col] == (int)GameBoardState.Empty)
+					if (boardState[row, col] == GameBoardState.Empty)
 					{
 						if (row == 0 || row == boardSize - 1)
 						{
