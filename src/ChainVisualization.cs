@@ -114,13 +114,11 @@ namespace ChainVisualization
 
 			// Links are compared by direction, so each step of the path is added both ways to
 			// match a link whichever endpoint lists it.
-			GameBoardPoint[] forbiddenPoints = winningPath.ToArray();
-
 			List<GameBoardConnection> pathConnections = new List<GameBoardConnection>();
-			for (int i = 1; i < forbiddenPoints.Length; i++)
+			for (int i = 1; i < winningPath.Count; i++)
 			{
-				pathConnections.Add(new GameBoardConnection(forbiddenPoints[i - 1], forbiddenPoints[i]));
-				pathConnections.Add(new GameBoardConnection(forbiddenPoints[i], forbiddenPoints[i - 1]));
+				pathConnections.Add(new GameBoardConnection(winningPath[i - 1], winningPath[i]));
+				pathConnections.Add(new GameBoardConnection(winningPath[i], winningPath[i - 1]));
 			}
 
 			// Draw the lines of numbers and letters.
