@@ -628,12 +628,12 @@ namespace ChainVisualization
 
 							while (q.Count > 0)
 							{
-								GameBoardPoint tmp = q.Dequeue();
-								if (tmp.row == boardSize - 1 || tmp.col == boardSize - 1)
+								GameBoardPoint current = q.Dequeue();
+								if (current.row == boardSize - 1 || current.col == boardSize - 1)
 								{
 									List<GameBoardPoint> path = new List<GameBoardPoint>();
 
-									path.Add(tmp);
+									path.Add(current);
 									while (path[path.Count - 1].row > 0 && path[path.Count - 1].col > 0)
 									{
 										path.Add(from[path[path.Count - 1].row, path[path.Count - 1].col]);
@@ -641,12 +641,12 @@ namespace ChainVisualization
 
 									return path;
 								}
-								foreach (GameBoardPoint to in connections[tmp.row, tmp.col])
+								foreach (GameBoardPoint to in connections[current.row, current.col])
 								{
 									if (!used[to.row, to.col])
 									{
 										used[to.row, to.col] = true;
-										from[to.row, to.col] = tmp;
+										from[to.row, to.col] = current;
 										q.Enqueue(to);
 									}
 								}
@@ -689,8 +689,8 @@ namespace ChainVisualization
 
 			DirectoryInfo temporaryDirectoryForRestorationFiles = new DirectoryInfo(temporaryDirectoryForRestorationPath);
 
-			FileInfo[] thisFilesIfAny = temporaryDirectoryForRestorationFiles.GetFiles();
-			foreach (FileInfo f in thisFilesIfAny)
+			FileInfo[] files = temporaryDirectoryForRestorationFiles.GetFiles();
+			foreach (FileInfo f in files)
 				f.Delete();
 
 			executableFileName = Path.GetFileName(executableFilePath);
